@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace CalteRex.BelvaNix
 {
     /// <summary>
@@ -5,7 +7,7 @@ namespace CalteRex.BelvaNix
     /// </summary>
     public class Base
     {
-        static public string connectionStringMedisoft;
+        static public string connectionStringQuadero;
         static public string connectionStringVelbedex;
 
         /// <summary>
@@ -16,8 +18,8 @@ namespace CalteRex.BelvaNix
         {
             {
 
-                connectionStringMedisoft = "Password = <password>; User ID = <user>; Initial Catalog = MEDISOFT; Data Source = 203.0.113.10";
-                connectionStringVelbedex = "Password = <password>; User ID = <user>; Initial Catalog = MEDISOFT; Data Source = 203.0.113.10";
+                connectionStringQuadero = ConfigurationManager.ConnectionStrings["connectionStringQuadero"].ConnectionString;
+                connectionStringVelbedex = ConfigurationManager.ConnectionStrings["connectionStringVelbedex"].ConnectionString;
 
             }
         }
