@@ -243,8 +243,7 @@ namespace CalteRex.BelvaNix
                         "VALUES" +
                         "(@HOSPITAL_ID, @PROTOKOLNO, @NAME, @SURNAME, @BIRTHPLACE, @BIRTHDATE, @GENDER, @MOTHERNAME, @FATHERNAME" +
                         ", @BLOODGROUP, @INSURANCE, @PRIMARY_DOCTOR, @TCNO, @PHONE, @EMAIL, @ADDRESS, @COUNTRY, @CITY, @TOWN, @POSTCODE" +
-                        ", @NATIONALITY, @IDENTITYCITY, @IDENTITYTOWN, @TRANSFEREVENT, @TRANSFERSTATUS)" +
-                        " WHERE PROTOKOLNO=@PROTOKOLNO";
+                        ", @NATIONALITY, @IDENTITYCITY, @IDENTITYTOWN, @TRANSFEREVENT, @TRANSFERSTATUS)";
 
                     // Same field mapping as the add path. Only the event changes, to "HASTA
                     // GUNCELLEME".
