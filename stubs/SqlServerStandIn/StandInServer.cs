@@ -80,7 +80,6 @@ namespace SqlServerStandIn
                             case 0x10: packetSize = Login(message, response); break;
                             case 0x01: Batch(message, response); break;
                             case 0x03: Rpc(message, response); break;
-                            case 0x06: Done(response, DoneToken, 0x20, 0, 0); break;
                             default: continue;
                         }
                         WriteMessage(stream, ((MemoryStream)response.BaseStream).ToArray(), packetSize);
@@ -216,7 +215,7 @@ namespace SqlServerStandIn
             int nameLength = r.ReadUInt16();
             string procedure = nameLength == 0xFFFF ? "#" + r.ReadUInt16() : Encoding.Unicode.GetString(r.ReadBytes(nameLength * 2));
             r.ReadUInt16();
-            if (procedure != "#10" && !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            if (procedure != "#10")
             {
                 Error(w, 2812, "Could not find stored procedure '" + procedure + "'.");
                 Done(w, DoneProcToken, DoneError, 0, 0);
