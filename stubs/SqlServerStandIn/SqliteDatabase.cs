@@ -11,7 +11,7 @@ namespace SqlServerStandIn
 {
     public class SqliteDatabase
     {
-        internal const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
+        const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
         readonly SqliteConnection connection;
 
         static SqliteDatabase()
@@ -33,7 +33,7 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// Runs the T-SQL text with its parameters; each result set is added to results, and the
-        /// rows changed are returned (-1 when no statement changes rows).
+        /// rows changed, as SQLite's reader counts them, are returned.
         /// </summary>
         public int Execute(string sql, IDictionary<string, object> parameters, List<DataTable> results)
         {
@@ -105,7 +105,7 @@ namespace SqlServerStandIn
 
         // DATEADD's unit is quoted, and [server].[database].[schema].[table] becomes [table]: all
         // databases are the one SQLite file.
-        internal static string ToSqlite(string sql)
+        static string ToSqlite(string sql)
         {
             sql = Regex.Replace(sql, @"\bDATEADD\s*\(\s*(\w+)\s*,", "DATEADD('$1',", RegexOptions.IgnoreCase);
             return Regex.Replace(sql, @"(?:(?:\[[^\]]*\]|\w+)?\.){2,3}(\[[^\]]*\]|\w+)", "$1");
