@@ -109,7 +109,45 @@ namespace CalteRex.Tests
         }
 
         [Fact]
-        public void OrtakTabloOkunamayincaHataKaydedilirHastalarKabulKaydiAlir()
+        public void DogumVeGuncellemeTarihiOlmayanHastaIkiYoldanDaGonderilir()
+        {
+            HastaEkle(301, DBNull.Value, DBNull.Value);
+            VeritabaniFixture.Calistir("UPDATE HKIMLIK SET HDTARIHI = NULL, SGTARIH = NULL");
+
+            new DataTopla().CollectDataToBeSend("10min", "");
+            new DataTopla().CollectDataToBeSend("10min", "");
+
+            DataRow[] gonderilen = VeritabaniFixture.Sorgu("SELECT * FROM [ALVIVIO].[PATIENTDB].[DBO].[PATIENT_INTERFACE]").Select("", "TRANSFEREVENT");
+            Assert.Equal(new[] { "HASTA GUNCELLEME", "HASTA KABUL" }, gonderilen.Select(r => (string)r["TRANSFEREVENT"]));
+            Assert.All(gonderilen, r => Assert.Equal(DBNull.Value, r["BIRTHDATE"]));
+            Assert.Single(Kayitlar("HASTA KABUL"));
+            Assert.Equal(DBNull.Value, Assert.Single(Kayitlar("HASTA BİLGİLERİ GÜNCELLEME"))["GUNCELLEMETARIHI"]);
+        }
+
+        [Fact]
+        public void OrtakTabloKaydiReddedinceHataKaydedilirHastaKaydiYazilmaz()
+        {
+            HastaEkle(401, DBNull.Value, DBNull.Value);
+            HastaEkle(402, DBNull.Value, DBNull.Value);
+            // Ortak tablonun 401'i geri çevirmesi.
+            VeritabaniFixture.Calistir("CREATE TRIGGER REDDET BEFORE INSERT ON PATIENT_INTERFACE WHEN NEW.PROTOKOLNO = 401 " +
+                "BEGIN SELECT RAISE(ABORT, 'ortak tablo reddetti'); END");
+            try
+            {
+                new DataTopla().CollectDataToBeSend("10min", "");
+            }
+            finally
+            {
+                VeritabaniFixture.Calistir("DROP TRIGGER REDDET");
+            }
+
+            Assert.Contains("ortak tablo reddetti", (string)Assert.Single(VeritabaniFixture.Sorgu("SELECT * FROM SERVISENTEGRASYONHATALARI").Rows.Cast<DataRow>())["HATA"]);
+            Assert.Equal(new[] { 402 }, Gonderilenler("HASTA KABUL").Select(r => (int)r["PROTOKOLNO"]));
+            Assert.Equal(new[] { 402 }, Kayitlar("HASTA KABUL").Select(r => (int)r["HKIMLIKID"]));
+        }
+
+        [Fact]
+        public void OrtakTabloOkunamayincaHataKaydedilirHastaGonderilmez()
         {
             HastaEkle(201, DBNull.Value, DBNull.Value);
             var dataTopla = new DataTopla();
@@ -124,7 +162,7 @@ namespace CalteRex.Tests
             Assert.Equal("sistemHata", hatalar.Rows[0]["SERVISGONDERIMFONKSIYONADI"]);
             Assert.Contains(beklenen.Message, (string)hatalar.Rows[0]["HATA"]);
             Assert.InRange((DateTime)hatalar.Rows[0]["TARIH"], DateTime.Now.AddMinutes(-1), DateTime.Now);
-            Assert.Equal(new[] { 201 }, Kayitlar("HASTA KABUL").Select(r => (int)r["HKIMLIKID"]));
+            Assert.Empty(Kayitlar("HASTA KABUL"));
             Assert.Empty(VeritabaniFixture.Sorgu("SELECT * FROM [ALVIVIO].[PATIENTDB].[DBO].[PATIENT_INTERFACE]").Rows);
         }
     }

@@ -70,6 +70,7 @@ namespace CalteRex.BelvaNix
                 catch (Exception exc)
                 {
                     HataKaydet.SistemHataKaydet(exc.Message);
+                    return;
                 }
 
                 // Clone copies only the schema. Each row is copied into two tables: one feeds the
@@ -160,7 +161,7 @@ namespace CalteRex.BelvaNix
                     new SqlParameter("@NAME",  row["HADI"] == null ? "" :  row["HADI"].ToString()),
                     new SqlParameter("@SURNAME",  row["HSOYADI"]==null ? "" : row["HSOYADI"].ToString() ),
                     new SqlParameter("@BIRTHPLACE", row["HDYERI"]==null ? "" : row["HDYERI"].ToString()),
-                    new SqlParameter("@BIRTHDATE", Convert.ToDateTime(row["HDTARIHI"].ToString())),
+                    new SqlParameter("@BIRTHDATE", row["HDTARIHI"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(row["HDTARIHI"].ToString())),
                     new SqlParameter("@GENDER",  row["HCINSIYETI"]==null ? "" : row["HCINSIYETI"].ToString()),
                     new SqlParameter("@MOTHERNAME", row["HANAADI"]==null ? "" : row["HANAADI"].ToString() ),
                     new SqlParameter("@FATHERNAME",  row["HBABAADI"] == null ? "" : row["HBABAADI"].ToString()),
@@ -196,12 +197,16 @@ namespace CalteRex.BelvaNix
                             }
                         }
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex)
+                    {
+                        HataKaydet.SistemHataKaydet(ex.Message);
+                        HEntegrasyonAddTable.Select("HKIMLIKID = " + row["HKIMLIKID"])[0].Delete();
+                    }
                     parameters.Clear();
                 }
 
 
-                // The log rows are written whether or not the matching partner insert worked.
+                // A log row is written only for a patient whose partner insert worked.
                 foreach (DataRow row in HEntegrasyonAddTable.Rows)
                 {
                     string sql = "INSERT INTO HENTEGRASYON (HKIMLIKID, KAYITTARIHI, DURUM)" +
@@ -228,7 +233,7 @@ namespace CalteRex.BelvaNix
                             }
                         }
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex) { HataKaydet.SistemHataKaydet(ex.Message); }
                     parameters.Clear();
                 }
 
@@ -253,7 +258,7 @@ namespace CalteRex.BelvaNix
                     new SqlParameter("@NAME",  row["HADI"] == null ? "" :  row["HADI"].ToString()),
                     new SqlParameter("@SURNAME",  row["HSOYADI"]==null ? "" : row["HSOYADI"].ToString() ),
                     new SqlParameter("@BIRTHPLACE", row["HDYERI"]==null ? "" : row["HDYERI"].ToString()),
-                    new SqlParameter("@BIRTHDATE", Convert.ToDateTime(row["HDTARIHI"].ToString())),
+                    new SqlParameter("@BIRTHDATE", row["HDTARIHI"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(row["HDTARIHI"].ToString())),
                     new SqlParameter("@GENDER",  row["HCINSIYETI"]==null ? "" : row["HCINSIYETI"].ToString()),
                     new SqlParameter("@MOTHERNAME", row["HANAADI"]==null ? "" : row["HANAADI"].ToString() ),
                     new SqlParameter("@FATHERNAME",  row["HBABAADI"] == null ? "" : row["HBABAADI"].ToString()),
@@ -290,7 +295,11 @@ namespace CalteRex.BelvaNix
                             }
                         }
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex)
+                    {
+                        HataKaydet.SistemHataKaydet(ex.Message);
+                        HEntegrasyonUpTable.Select("HKIMLIKID = " + row["HKIMLIKID"])[0].Delete();
+                    }
                     parameters.Clear();
                 }
 
@@ -304,7 +313,7 @@ namespace CalteRex.BelvaNix
                     parameters = new List<SqlParameter>(){
                     new SqlParameter("@HKIMLIKID",Convert.ToInt32(row["HKIMLIKID"].ToString())),
                     new SqlParameter("@KAYITTARIHI", Convert.ToDateTime(row["KYTTARIH"].ToString())),
-                    new SqlParameter("@GUNCELLEMETARIHI", Convert.ToDateTime(row["SGTARIH"].ToString())),
+                    new SqlParameter("@GUNCELLEMETARIHI", row["SGTARIH"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(row["SGTARIH"].ToString())),
                     new SqlParameter("@DURUM","HASTA BİLGİLERİ GÜNCELLEME")
                     };
                     try
@@ -322,7 +331,7 @@ namespace CalteRex.BelvaNix
                             }
                         }
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex) { HataKaydet.SistemHataKaydet(ex.Message); }
                     parameters.Clear();
                 }
         }
