@@ -89,6 +89,7 @@ namespace CalteRex
                 // The state must be read before executing, because the result decides afterwards
                 // whether this method may close the connection.
                 if (scSqlBaglanti.State == ConnectionState.Open) acikmi = true;
+                else scSqlBaglanti.Open();
                 bool sonuc = komut.ExecuteNonQuery() > 0;
                 // The connection was open before the call, so it stays open for the caller's later
                 // commands or transaction work.
@@ -161,9 +162,10 @@ namespace CalteRex
                 foreach (SqlParameter prm in lstParametre)
                     komut.Parameters.Add(prm);
 
-                // The state is read after the parameters are attached but before execution,
-                // because only execution can change it.
+                // The state is read before execution; a closed connection is opened here and closed
+                // again after the call.
                 if (scSqlBaglanti.State == ConnectionState.Open) acikmi = true;
+                else scSqlBaglanti.Open();
                 bool sonuc = komut.ExecuteNonQuery() > 0;
                 if (acikmi) return sonuc;
                 if (scSqlBaglanti.State != ConnectionState.Closed) scSqlBaglanti.Close();
@@ -238,6 +240,7 @@ namespace CalteRex
                 // The state has to be captured before ExecuteScalar so the method knows whether
                 // it, or the caller, should close the connection.
                 if (scSqlBaglanti.State == ConnectionState.Open) acikmi = true;
+                else scSqlBaglanti.Open();
                 object scalar = komut.ExecuteScalar();
                 if (acikmi) return scalar;
                 if (scSqlBaglanti.State != ConnectionState.Closed) scSqlBaglanti.Close();
@@ -306,6 +309,7 @@ namespace CalteRex
                     komut.Parameters.Add(prm);
 
                 if (scSqlBaglanti.State == ConnectionState.Open) acikmi = true;
+                else scSqlBaglanti.Open();
                 object scalar = komut.ExecuteScalar();
                 if (acikmi) return scalar;
                 if (scSqlBaglanti.State != ConnectionState.Closed) scSqlBaglanti.Close();
@@ -374,6 +378,7 @@ namespace CalteRex
             {
                 SqlCommand komut = KomutNesnesiOlustur(sSorgu, ctSorguTipi, scSqlBaglanti);
 
+                if (scSqlBaglanti.State != ConnectionState.Open) scSqlBaglanti.Open();
                 SqlDataReader dr = komut.ExecuteReader(
                 CommandBehavior.CloseConnection);
 
@@ -444,6 +449,7 @@ namespace CalteRex
                 foreach (SqlParameter prm in lstParametre)
                     komut.Parameters.Add(prm);
 
+                if (scSqlBaglanti.State != ConnectionState.Open) scSqlBaglanti.Open();
                 SqlDataReader dr = komut.ExecuteReader(
                 CommandBehavior.CloseConnection);
 

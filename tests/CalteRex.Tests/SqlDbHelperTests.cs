@@ -40,7 +40,7 @@ namespace CalteRex.Tests
         }
 
         [Fact]
-        public void ExecuteQueryYalnizcaSatirDegisinceTrueDonerAcikBaglantiyiAcikBirakir()
+        public void ExecuteQueryYalnizcaSatirDegisinceTrueDonerBaglantiyiOncekiDurumundaBirakir()
         {
             Assert.True(SqlDbHelper.ExecuteQuery("UPDATE CARI SET UNVANI = UNVANI"));
             Assert.True(SqlDbHelper.ExecuteQuery("UPDATE CARI SET UNVANI = UNVANI", CommandType.Text, Cumle));
@@ -53,10 +53,15 @@ namespace CalteRex.Tests
             Assert.Equal(new object[] { "B", "C" }, new[] { cariler.Rows[0][0], cariler.Rows[1][0] });
 
             Assert.False(SqlDbHelper.ExecuteQuery(Guncelle, CommandType.Text, Cari(99, "D"), baglanti));
+
+            // Kapalı bağlantı çağrı için açılır, sonra yine kapatılır.
+            baglanti.Close();
+            Assert.True(SqlDbHelper.ExecuteQuery(Guncelle, CommandType.Text, Cari(1, "E"), baglanti));
+            Assert.Equal(ConnectionState.Closed, baglanti.State);
         }
 
         [Fact]
-        public void ExecuteScalarIlkHucreyiDonerHatayiFirlatir()
+        public void ExecuteScalarIlkHucreyiDonerHatayiFirlatirKapaliBaglantiyiAcar()
         {
             Assert.Equal("SGK", SqlDbHelper.ExecuteScalar(Sorgu));
             Assert.Equal("SGK", SqlDbHelper.ExecuteScalar(Sorgu, CommandType.Text, Cumle));
@@ -67,6 +72,10 @@ namespace CalteRex.Tests
             Assert.Equal(ConnectionState.Open, baglanti.State);
 
             Assert.Throws<SqlException>(() => SqlDbHelper.ExecuteScalar(HataliSorgu, CommandType.Text, Cumle));
+
+            baglanti.Close();
+            Assert.Equal("SGK", SqlDbHelper.ExecuteScalar(Sorgu, CommandType.Text, baglanti));
+            Assert.Equal(ConnectionState.Closed, baglanti.State);
         }
 
         static object IlkHucre(SqlDataReader okuyucu)
@@ -79,13 +88,12 @@ namespace CalteRex.Tests
         }
 
         [Fact]
-        public void GetDataReaderOkunurKapanincaBaglantiyiKapatir()
+        public void GetDataReaderKapaliBaglantiyiAcarOkunurKapanincaBaglantiyiKapatir()
         {
             Assert.Equal("SGK", IlkHucre(SqlDbHelper.GetDataReader(Sorgu)));
             Assert.Equal("SGK", IlkHucre(SqlDbHelper.GetDataReader(Sorgu, CommandType.Text, Cumle)));
             Assert.Equal("SGK", IlkHucre(SqlDbHelper.GetDataReader(Sorgu, CommandType.Text, baglanti)));
             Assert.Equal(ConnectionState.Closed, baglanti.State);
-            baglanti.Open();
             Assert.Equal("BAĞKUR", IlkHucre(SqlDbHelper.GetDataReader(ParametreliSorgu, CommandType.Text, Cari(2))));
             Assert.Equal("BAĞKUR", IlkHucre(SqlDbHelper.GetDataReader(ParametreliSorgu, CommandType.Text, Cari(2), Cumle)));
             Assert.Equal("BAĞKUR", IlkHucre(SqlDbHelper.GetDataReader(ParametreliSorgu, CommandType.Text, Cari(2), baglanti)));
