@@ -996,7 +996,7 @@ namespace CalteRex
             return Sonuc;
         }
         #endregion
-        #region Parametre Ýþlemleri
+        #region Parametre İşlemleri
         /// <summary>
         /// Adds a parameter without a value. Any error is swallowed, so the caller is not told if
         /// nothing was added.
@@ -1048,7 +1048,7 @@ namespace CalteRex
         #endregion
         #region RecordCount-IsRecordExist
         /// <summary>
-        /// Ýstenilen tablodaki satýr sayýsýný döndürür.
+        /// İstenilen tablodaki satır sayısını döndürür.
         /// </summary>
         /// <param name="sSorgu"> Sorgu metini.</param>
         /// <param name="ctSorguTipi"> Sorgu Tipi="Text,StoredProcedure,TableDirect".</param>
@@ -1078,7 +1078,7 @@ namespace CalteRex
         }
 
         /// <summary>
-        /// Ýstenilen tabloda kayýt olup olmadýðýný öðrenmek için kullanýlýr.
+        /// İstenilen tabloda kayıt olup olmadığını öğrenmek için kullanılır.
         /// </summary>
         /// <param name="sSorgu"> Sorgu metini.</param>
         /// <param name="ctSorguTipi"> Sorgu Tipi="Text,StoredProcedure,TableDirect".</param>
