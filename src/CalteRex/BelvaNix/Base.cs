@@ -16,12 +16,8 @@ namespace CalteRex.BelvaNix
         /// </summary>
         public Base()
         {
-            {
-
-                connectionStringQuadero = ConfigurationManager.ConnectionStrings["connectionStringQuadero"].ConnectionString;
-                connectionStringVelbedex = ConfigurationManager.ConnectionStrings["connectionStringVelbedex"].ConnectionString;
-
-            }
+            connectionStringQuadero = ConfigurationManager.ConnectionStrings["connectionStringQuadero"].ConnectionString;
+            connectionStringVelbedex = ConfigurationManager.ConnectionStrings["connectionStringVelbedex"].ConnectionString;
         }
     }
 }
