@@ -12,7 +12,7 @@ namespace CalteRex.BelvaNix
     /// </summary>
     public class DataTopla:Base
     {
-        public void CollectDataToBeSend(string v,string v1)
+        public void CollectDataToBeSend(string peryot,string v1)
         {
                 // The 20-minute window is twice the ten-minute run period, so a patient normally
                 // shows up in two runs in a row. For example, a patient registered at 09:05 is
